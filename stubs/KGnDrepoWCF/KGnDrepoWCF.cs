@@ -79,9 +79,14 @@ namespace KGnDrepoBD.Stubs
             return Salida.ToArray();
         }
 
-        static string Columnas(string ProviderName)
+        static string[] Nombres(DataTable Datos)
         {
-            return string.Join(",", Tabla("select * from " + ProviderName + " limit 0", ProviderName).Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            return Datos.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
+        }
+
+        static string[] Columnas(string ProviderName)
+        {
+            return Nombres(Tabla("select * from " + ProviderName + " limit 0", ProviderName));
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -161,8 +166,8 @@ namespace KGnDrepoBD.Stubs
             DataSet Cambios = new DataSet();
             Cambios.ReadXml(new MemoryStream((byte[])Delta));
             DataTable Datos = Cambios.Tables[0];
-            string[] Nombres = Datos.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
-            string Insert = "insert into " + ProviderName + " (" + string.Join(", ", Nombres) + ") values (" + string.Join(", ", Nombres.Select((n, i) => "@p" + i)) + ")";
+            string[] Campos = Nombres(Datos);
+            string Insert = "insert into " + ProviderName + " (" + string.Join(", ", Campos) + ") values (" + string.Join(", ", Campos.Select((n, i) => "@p" + i)) + ")";
             List<string> Errores = new List<string>();
             foreach (DataRow Fila in Datos.Rows)
             {
@@ -186,12 +191,12 @@ namespace KGnDrepoBD.Stubs
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            return Columnas(ProviderName);
+            return string.Join(",", Columnas(ProviderName));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            string Clave = Columnas(ProviderName).Split(',')[0];
+            string Clave = Columnas(ProviderName)[0];
             return Paquete(Tabla("select * from " + ProviderName + " where " + Clave + " = @p0", ProviderName, Row));
         }
 
