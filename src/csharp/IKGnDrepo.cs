@@ -7,7 +7,7 @@ namespace KGnDrepoBD
     [Guid("9CAEE150-268D-4A1E-BF25-6F22CDCD54DB")]
     public interface IKGnDrepo
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();

@@ -225,23 +225,23 @@ namespace KGnDrepoBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Puerto;
 
         #endregion
         
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKGnDrepoWCF>(valueA, valueB).Channel;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
+            com = new ServiceWrapper<IKGnDrepoWCF>(pStServidor, pStPuerto).Channel;
         }
         
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

@@ -6,9 +6,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
-            EndpointAddress Direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/");
+            EndpointAddress Direccion = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/");
             ChannelFactory<T> Fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), Direccion);
             Channel = Fabrica.CreateChannel();
         }
