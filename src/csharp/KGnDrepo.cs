@@ -60,7 +60,7 @@ namespace KGnDrepoBD
             if (Params is DBNull)
                 Params = "";
             object[] ParametrosEnvio;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 ParametrosEnvio = (object[])Params;
             else
             { ParametrosEnvio = new object[1]; ParametrosEnvio[0] = Params; }
@@ -348,8 +348,7 @@ namespace KGnDrepoBD
             try
             {
                 object[] Parametros = (object[])pDataIN;
-                int ResRMT = com.GenerarRMT(Parametros);
-                return ResRMT;
+                return com.GenerarRMT(Parametros);
             }
             catch (FaultException ex)
             { throw new System.Runtime.InteropServices.COMException(ex.Message); }
@@ -367,7 +366,6 @@ namespace KGnDrepoBD
             {
                 object[] Parametros = (object[])pDataIN;
                 com.AsignaEmpresa(Parametros);
-                return;
             }
             catch (FaultException ex)
             { throw new System.Runtime.InteropServices.COMException(ex.Message); }
